@@ -1,9 +1,7 @@
 using Slu.Heureka.DomainLayer;
 using Slu.Heureka.DomainLayer.CommonForestModels;
 using Slu.Heureka.DomainLayer.Forest;
-using Slu.Heureka.DomainLayer.Logging;
 using Slu.Heureka.DomainLayer.ProductionModel;
-using Slu.Heureka.DomainLayer.TransactionHandling;
 using Slu.Heureka.BaseLayer.PluginHandling;
 
 namespace BarkThickness

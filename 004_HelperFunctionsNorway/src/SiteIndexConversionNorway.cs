@@ -2,7 +2,6 @@ using System;
 using Slu.Heureka.DomainLayer.CommonForestModels;
 using Slu.Heureka.DomainLayer.Forest;
 using Slu.Heureka.DomainLayer.ProductionModel;
-using Slu.Heureka.DomainLayer.Catalogs;
 
 namespace HelperFunctionsNorway;
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using Slu.Heureka.DomainLayer.CommonForestModels;
 using Slu.Heureka.DomainLayer.Forest;
-using Slu.Heureka.DomainLayer.Catalogs;
 
 namespace HelperFunctionsNorway;
 /// <summary>

@@ -2,13 +2,12 @@ using System;
 using Slu.Heureka.DomainLayer;
 using Slu.Heureka.DomainLayer.CommonForestModels;
 using Slu.Heureka.DomainLayer.ProductionModel;
-using Slu.Heureka.DomainLayer.Parameter;
 using Slu.Heureka.DomainLayer.Forest;
 using HelperFunctionsNorway;
 
 namespace TreeHeightRalmevio
 {
-    public class TreeHeightRalmevio : TreeHeightBase
+    public partial class TreeHeightRalmevio : TreeHeightBase
     {
         public TreeHeightRalmevio() : base(InitialSource.SiteIndex, 1) { }
 
