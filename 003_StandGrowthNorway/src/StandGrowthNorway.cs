@@ -180,7 +180,7 @@ namespace StandGrowthNorway
 
       _baAfterThin = overstorey ? afterThinning.SpeciesBasalArea - afterThinning.SpeciesBasalAreaExclOverstorey : afterThinning.SpeciesBasalAreaExclOverstorey;
 
-      _stemsAfterThin = overstorey ? afterThinning.SpeciesNoOfStemsOverstorey : afterThinning.SpeciesNoOfStems;
+      _stemsAfterThin = overstorey ? afterThinning.SpeciesNoOfStemsOverstorey : afterThinning.SpeciesNoOfStems - afterThinning.SpeciesNoOfStemsOverstorey;
 
       _meanAge = overstorey ? beforeThinning.SpeciesMeanAgeOverstorey : beforeThinning.SpeciesMeanAgeExclOverstorey;
 
