@@ -58,7 +58,7 @@ namespace Tests
 
             var model = new AgeToBreastHeightNorway();
             Assert.Equal(9.0, model.GetYears(30, Spruce));  // class -1.83 truncates to -1, clamped to 0
-            Assert.Equal(7.0, model.GetYears(5, Other));     // class 6.5 -> 6, the last column
+            Assert.Equal(18.0, model.GetYears(2, Pine));     // class 7.5 -> 7, clamped to the last column 6
         }
     }
 
@@ -111,11 +111,11 @@ namespace Tests
         }
 
         [Fact]
-        public void StandFunctionIsZeroWithoutStemsOrWithANegativeAgeAboveBreastHeight()
+        public void StandFunctionIsZeroUnderOneStemOrWithANegativeAgeAboveBreastHeight()
         {
             var model = new StandGrowthNorway.StandGrowthNorway();
             PredictionUnit unit = SpruceStand();
-            unit.Trees.TreesOnly.ForEach(t => t.StemsRemoved = t.Stems);
+            unit.Trees.TreesOnly.ForEach(t => t.StemsRemoved = t.Stems - 0.25);  // half a stem left in all
             model.Initialize(unit);
             Assert.Equal(0.0, model.GetBasalAreaGrowthFromStandFunction());
 
@@ -262,16 +262,17 @@ namespace Tests
         [InlineData(10.0, 55.1437)]  // up to 10 cm over bark
         [InlineData(12.0, 80.625)]   // under 13 cm
         [InlineData(0.0, 0.0)]
-        [InlineData(0.5, 0.0)]       // bark above diameter
         public void SpruceVolumeUnderBarkByDiameterClassAndZeroPaths(double diameter, double expected)
         {
             Assert.Equal(expected, TreeVolumeNorway.TreeVolumeNorway.CalcTreeVol(Spruce, 15, diameter, 1, false), 9);
         }
 
         [Fact]
-        public void VolumeBelowBreastHeightIsZero()
+        public void VolumeIsZeroBelowBreastHeightOrWithBarkAboveDiameter()
         {
             Assert.Equal(0.0, TreeVolumeNorway.TreeVolumeNorway.CalcTreeVol(Spruce, 1.2, 20, 1, true));
+            // Pine's formula would give 19.1 for the -5 cm left under bark.
+            Assert.Equal(0.0, TreeVolumeNorway.TreeVolumeNorway.CalcTreeVol(Pine, 15, 2, 7, false));
         }
     }
 }
