@@ -106,7 +106,7 @@ namespace Example
                 }
             }
 
-            Console.WriteLine($"H40 of {regen} from its mean age (CalculateHSpeciesH40_SweFunction): {unit.CalculateHSpeciesH40_SweFunction(regen):F2} m");
+            Console.WriteLine($"H40 of {regen} from its mean height and age (CalculateHSpeciesH40_SweFunction): {unit.CalculateHSpeciesH40_SweFunction(regen):F2} m");
             for (int period = 0; period < Periods; period++)
             {
                 double[] underBark = volume.GetVolumeUnderBark(unit, period);

@@ -155,6 +155,7 @@ namespace Slu.Heureka.DomainLayer.Forest
             {
                 var ageOverstorey = new SpeciesCollection();
                 var ageExclOverstorey = new SpeciesCollection();
+                var heightExclOverstorey = new SpeciesCollection();
                 double heightOverstorey = 0;
                 foreach (Tree t in trees)
                 {
@@ -175,6 +176,7 @@ namespace Slu.Heureka.DomainLayer.Forest
                         SpeciesBasalAreaExclOverstorey[sp] += basalArea;
                         NoOfStemsExclOverstorey += stems;
                         ageExclOverstorey[sp] += stems * t.Age;
+                        heightExclOverstorey[sp] += stems * t.Height * 0.1;
                     }
                 }
                 SpeciesCollection stemsExclOverstorey = SpeciesNoOfStems - SpeciesNoOfStemsOverstorey;
@@ -182,6 +184,7 @@ namespace Slu.Heureka.DomainLayer.Forest
                 {
                     SpeciesMeanAgeOverstorey[sp] = SpeciesNoOfStemsOverstorey[sp] > 0 ? ageOverstorey[sp] / SpeciesNoOfStemsOverstorey[sp] : 0;
                     SpeciesMeanAgeExclOverstorey[sp] = stemsExclOverstorey[sp] > 0 ? ageExclOverstorey[sp] / stemsExclOverstorey[sp] : 0;
+                    SpeciesMeanHeightExclOverstorey[sp] = stemsExclOverstorey[sp] > 0 ? heightExclOverstorey[sp] / stemsExclOverstorey[sp] : 0;
                 }
                 MeanHeightOverstorey = NoOfStemsOverstorey > 0 ? heightOverstorey / NoOfStemsOverstorey : 0;
             }
@@ -193,6 +196,8 @@ namespace Slu.Heureka.DomainLayer.Forest
             public SpeciesCollection SpeciesNoOfStemsOverstorey { get; } = new SpeciesCollection();
             public SpeciesCollection SpeciesMeanAgeOverstorey { get; } = new SpeciesCollection();
             public SpeciesCollection SpeciesMeanAgeExclOverstorey { get; } = new SpeciesCollection();
+            /// <summary>Mean height in m of each species without the overstorey.</summary>
+            public SpeciesCollection SpeciesMeanHeightExclOverstorey { get; } = new SpeciesCollection();
             public double NoOfStemsOverstorey { get; }
             public double NoOfStemsExclOverstorey { get; }
             /// <summary>Mean height of the overstorey in m.</summary>

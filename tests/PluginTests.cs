@@ -108,6 +108,13 @@ namespace Tests
             new StandGrowthNorway.StandGrowthNorway().AdjustTreeGrowth(unit, 1.0, trees[0]);
             Assert.Equal(ratio * before, Stand.BasalAreaGrowth(trees.Take(1)), 9);
             Assert.Equal(1.2, trees[1].DiameterGrowth);
+
+            // An overstorey tree grows as the overstorey layer's pass makes it grow.
+            Tree Over() => new Tree { SpeciesGroup = Spruce, Diameter = 35, Stems = 50, Age = 90, Height = 280, DiameterGrowth = 1.5, Type = TreeType.Overstorey };
+            PredictionUnit layered = SpruceStand(Over()), single = SpruceStand(Over());
+            new StandGrowthNorway.StandGrowthNorway().AdjustTreeGrowth(layered, 1.0);
+            new StandGrowthNorway.StandGrowthNorway().AdjustTreeGrowth(single, 1.0, single.Trees.TreesOnly[2]);
+            Assert.Equal(layered.Trees.TreesOnly[2].DiameterGrowth, single.Trees.TreesOnly[2].DiameterGrowth, 9);
         }
 
         [Fact]
@@ -144,16 +151,18 @@ namespace Tests
         }
 
         [Fact]
-        public void SwedishFunctionsUseSiteIndexHWhenSetAndTheSpeciesMeanAge()
+        public void SwedishFunctionsUseSiteIndexHWhenSetAndTheSpeciesMeanHeightAndAge()
         {
-            PredictionUnit unit = Stand.Unit(Spruce, null, Stand.T(Spruce, 20, 500, age: 40));
+            Tree tree = Stand.T(Spruce, 20, 500, age: 40);
+            tree.Height = 180;
+            PredictionUnit unit = Stand.Unit(Spruce, null, tree);
             unit.SiteData.AgeToBH[Spruce] = 10;
             // H100 at age 100 taken to age 50 on the stand-in's curve.
             Assert.Equal(19.220484686561, unit.ConvertToH40_SweFunction(), 9);
             unit.SiteData.SiteIndexH = 24;
             Assert.Equal(17.741985864518, unit.ConvertToH40_SweFunction(), 9);
-            // Height 1.1 * 40 at age 40, taken to age 50.
-            Assert.Equal(51.575129626881, unit.CalculateHSpeciesH40_SweFunction(Spruce), 9);
+            // Height 1.1 * 18 m at age 40, taken to age 50.
+            Assert.Equal(23.208808332096, unit.CalculateHSpeciesH40_SweFunction(Spruce), 9);
         }
     }
 

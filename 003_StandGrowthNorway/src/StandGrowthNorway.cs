@@ -159,8 +159,8 @@ namespace StandGrowthNorway
     /// </summary>
     public override void AdjustTreeGrowth(PredictionUnit pUnit, double basalAreaGrowthFactor, Tree t)
     {
-      // initialises the object with the pUnit
-      Initialize(pUnit);
+      // initialises the object with the pUnit and the layer of the tree
+      Initialize(pUnit, t.IsTypeOf(TreeType.Overstorey));
 
       bool isOverstorey = t.IsTypeOf(TreeType.Overstorey);
 

@@ -32,7 +32,7 @@ public static class CalculateH40fromSwedishFunctions
         // to breast height of the target species.
         var bh = 40 + pUnit.SiteData.AgeToBH[toSpecies];
         var hs = pUnit.Trees.After.SpeciesMeanAgeExclOverstorey[toSpecies];
-        var ap = pUnit.Trees.After.SpeciesMeanAgeExclOverstorey[toSpecies] * 1.1;
+        var ap = pUnit.Trees.After.SpeciesMeanHeightExclOverstorey[toSpecies] * 1.1;
         double h40 = SiteIndexH100.CalculateSIHFromStandData(toSpecies, ap, hs, bh);
         return h40;
     }
