@@ -131,9 +131,7 @@ namespace AgeToBreastHeight_NOR
 
             // Keeps the class within the seven columns of one template row; higher site index
             // means a lower class.
-            nbn = HMath.MinMax(0, nbn, 6);
-
-            return nbn;
+            return HMath.MinMax(0, nbn, 6);
         }
 
         /// <summary>

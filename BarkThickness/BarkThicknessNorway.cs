@@ -30,7 +30,7 @@ namespace BarkThickness
             double barkthickness = 0;
             // Heights of zero or below return 0 before any equation runs, since the spruce and
             // pine terms divide by height.
-            if (height <= 0.0000000000)
+            if (height <= 0.0)
               return 0;
             if (t.SpeciesGroup == SpeciesGroupCode.Spruce)         //Spruce
               barkthickness = -0.34 + 0.831648 * diam - 0.002832 * diam * diam - 0.010112 * height * height +

@@ -19,21 +19,19 @@ public static class CalculateH40fromSwedishFunctions
     {
         // The reference age of 40 is counted from breast height, so the species' age to breast
         // height is added to get a total age.
-        double bh = 40.0 + pUnit.SiteData.AgeToBH[pUnit.SiteData.SiteIndexSpecies];
+        double indexAge = 40.0 + pUnit.SiteData.AgeToBH[pUnit.SiteData.SiteIndexSpecies];
         // An explicit SiteIndexH takes precedence over the general SiteIndex when it is set.
         double si = pUnit.SiteData.SiteIndexH ?? pUnit.SiteData.SiteIndex;
-        var h40 = SiteIndexH100.CalculateSIHFromStandData( pUnit.SiteData.SiteIndexSpecies, si, 100, bh);
-        return h40;
+        return SiteIndexH100.CalculateSIHFromStandData( pUnit.SiteData.SiteIndexSpecies, si, 100, indexAge);
     }  
 
     public static double CalculateHSpeciesH40_SweFunction(this PredictionUnit pUnit, SpeciesGroupCode toSpecies)
     {
         // The same 40-year reference age is used as in ConvertToH40_SweFunction, but with the age
         // to breast height of the target species.
-        var bh = 40 + pUnit.SiteData.AgeToBH[toSpecies];
-        var hs = pUnit.Trees.After.SpeciesMeanAgeExclOverstorey[toSpecies];
-        var ap = pUnit.Trees.After.SpeciesMeanHeightExclOverstorey[toSpecies] * 1.1;
-        double h40 = SiteIndexH100.CalculateSIHFromStandData(toSpecies, ap, hs, bh);
-        return h40;
+        var indexAge = 40 + pUnit.SiteData.AgeToBH[toSpecies];
+        var meanAge = pUnit.Trees.After.SpeciesMeanAgeExclOverstorey[toSpecies];
+        var height = pUnit.Trees.After.SpeciesMeanHeightExclOverstorey[toSpecies] * 1.1;
+        return SiteIndexH100.CalculateSIHFromStandData(toSpecies, height, meanAge, indexAge);
     }
 }

@@ -48,8 +48,7 @@ public static class SiteIndexConversionNorway
         {
             return h40;
         }
-        var result = H40Convert(toSpecies, fromSpecies, h40);
-        return result;
+        return H40Convert(toSpecies, fromSpecies, h40);
     }
 
     /// <summary>

@@ -23,21 +23,20 @@ public static class TopHeight
         var currentPeriod = predictionUnit.CurrentPeriod;
         // In the first period there is no stored top height, so the curve value is used directly.
         var previousHO = currentPeriod > 0 ? predictionUnit.AfterArray[currentPeriod].TopHeight : 0.0;
-        var speciesCode = species;
         var periodLength = predictionUnit.TreatmentUnit.GetPeriodLength(predictionUnit.CurrentPeriod);
 
         // The age from breast height is used because the height curves are expressed in that age.
-        var previousAge = ageTot - predictionUnit.SiteData.AgeToBH[speciesCode];
-        var lastAge = previousAge - periodLength;
+        var thisAge = ageTot - predictionUnit.SiteData.AgeToBH[species];
+        var previousAge = thisAge - periodLength;
         // When the period starts before breast height, the growth is computed from age 0 and no
         // earlier height is carried forward.
-        if (lastAge <= 0)
+        if (previousAge <= 0)
         {
             previousHO = 0;
-            lastAge = 0;
+            previousAge = 0;
         }
 
-        var topH = CalcHO(speciesCode, siteIndexH40, lastAge, previousAge, previousHO);
+        var topH = CalcHO(species, siteIndexH40, previousAge, thisAge, previousHO);
 
         // The result is stored on the unit's After state as well as being returned.
         predictionUnit.After.TopHeight = topH;
@@ -85,9 +84,7 @@ public static class TopHeight
                 // If the spruce value sp is not positive, hoArr[i] stays 0.
                 if (sp > 0)
                 {
-                    double p;
-                    p = Math.Pow(sp, 2.1);
-                    hoArr[i] = (siteIndex - 17) * s / 3 + p;
+                    hoArr[i] = (siteIndex - 17) * s / 3 + Math.Pow(sp, 2.1);
                 }
             }
         }
@@ -113,9 +110,7 @@ public static class TopHeight
 
                 if (sp > 0)
                 {
-                    double p;
-                    p = Math.Pow(sp, 1.18029);
-                    var h = 24.7 * p + 1.3;
+                    var h = 24.7 * Math.Pow(sp, 1.18029) + 1.3;
                     hoArr[i] = (siteIndex - 14) * s / 3 + h;
                 }
             }

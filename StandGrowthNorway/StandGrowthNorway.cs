@@ -43,14 +43,13 @@ namespace StandGrowthNorway
       var overstorey = new bool[] { true, false };
 
       bool hasOverstorey = pUnit.Trees.TreesOnly.Exists(TreeType.Overstorey);
-      double minDiameter = _minDiameter;
       foreach (bool isOverstorey in overstorey)
       {
         if (!isOverstorey || hasOverstorey)
         {
           // initialises the object with the pUnit and overstorey flag
           Initialize(pUnit, isOverstorey);
-          double treeModelGrowth = GetBasalAreaGrowthFromSingleTreeFunction(pUnit, isOverstorey, minDiameter);
+          double treeModelGrowth = GetBasalAreaGrowthFromSingleTreeFunction(pUnit, isOverstorey, _minDiameter);
           double standModelGrowth = GetBasalAreaGrowthFromStandFunction(isOverstorey);
           AdjustTreeGrowth(
             pUnit, 
@@ -58,7 +57,7 @@ namespace StandGrowthNorway
             standModelGrowth, 
             treeModelGrowth, 
             isOverstorey, 
-            minDiameter,
+            _minDiameter,
             pUnit.Trees.TreesOnly);
         }
       }
@@ -150,8 +149,7 @@ namespace StandGrowthNorway
         }
       }
 
-      standGrowth = standGrowth * 0.0001;
-      return standGrowth;
+      return standGrowth * 0.0001;
     }
 
     /// <summary>
