@@ -59,7 +59,7 @@ namespace TreeHeightRalmevio
                 // Pine and other species take no altitude term.
                 height = 13 + 17124.5 * (Math.Pow(siteIndexH40, 0.4604) * Math.Pow(latitude, -1.328)) * Math.Exp(y_a);
             }
-            else if (species == SpeciesGroupCode.DecidousBroadleaf)
+            else if (species == SpeciesGroupCode.Birch)
             {
                 // Broadleaves
                 double y_a = -16.3469 * Math.Pow(d, -0.564);

@@ -73,29 +73,29 @@ namespace TreeMortalityRalmevio
             // The coefficients below expect the diameter ten times the value stored on the tree,
             // so it is scaled before any species branch uses it.
             diameter = diameter * 10;
-            if (species == SpeciesGroupCode.BeechFor)
+            if (species == SpeciesGroupCode.Birch)
             {
                 // Logistic form 1 / (1 + exp(-x)), so the result always lies strictly between 0
-                // and 1. Example: beech with scaled diameter 0 and basal area 0 gives x = -2.4916
+                // and 1. Example: birch with scaled diameter 0 and basal area 0 gives x = -2.4916
                 // and 1 / (1 + 12.08) ≈ 0.076.
                 return Math.Pow((1 +
                                     Math.Exp(-1 * (-2.4916 - 0.02 * diameter + 0.000032 * diameter * diameter +
                                                 0.0308 * basalAreaPerHa))), -1);
             }
 
-            if (species == SpeciesGroupCode.PineFor)
+            if (species == SpeciesGroupCode.Pine)
             {
                 return Math.Pow((1 +
                                 Math.Exp(-1 * (-1.8079 - 0.0267 * diameter + 0.000033 * diameter * diameter +
                                                 0.055 * basalAreaPerHa))), -1);
             }
-            if (species == SpeciesGroupCode.SpruceFor)
+            if (species == SpeciesGroupCode.Spruce)
             {
                 return Math.Pow((1 +
                                 Math.Exp(-1 * (-2.1876 - 0.0157 * diameter + 0.000027 * diameter * diameter +
                                                 0.0295 * basalAreaPerHa))), -1);
             }
-                // Every species group other than beech, pine and spruce falls through to this set
+                // Every species group other than birch, pine and spruce falls through to this set
                 // of coefficients.
                 return Math.Pow((1 +
                                 Math.Exp(-1 * (-1.5512 - 0.0111 * diameter + 0.000014 * diameter * diameter +

@@ -11,9 +11,9 @@ namespace Slu.Heureka.DomainLayer.CommonForestModels
     public enum SpeciesGroupCode
     {
         Unknown = 0,
-        Pine = 1, ScotsPine = Pine, PinusSylvestris = Pine, PineFor = Pine,
-        Spruce = 2, NorwaySpruce = Spruce, PiceaAbies = Spruce, SpruceFor = Spruce,
-        Birch = 3, BetulaPendula = Birch, BirchFamily = Birch, DecidousBroadleaf = Birch, BeechFor = Birch,
+        Pine = 1, ScotsPine = Pine, PinusSylvestris = Pine,
+        Spruce = 2, NorwaySpruce = Spruce, PiceaAbies = Spruce,
+        Birch = 3, BetulaPendula = Birch, BirchFamily = Birch,
         BetulaPubescens = 4,
         DeciduousHigh = 5,
         Other = 6
